@@ -1,0 +1,281 @@
+using ExpiCore;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using Assets.Scripts.Addons;
+using UnityEngine;
+
+public class ProductionController : MonoBehaviour {
+    private float _frequency = 300;
+
+    private List<GameObject> _readItems;
+
+    [SerializeField]
+    private GameObject _realProduct;
+
+    private void OnEnable() {
+        EventManager.Instance.StartListening("onNewRealProduct", delegate { OnNewRealProduct(); });
+        EventManager.Instance.StartListening("onValueForVirtualLineChanged",
+                                             param => OnValueForVirtualLineChanged((IOpcUaNode)param));
+        EventManager.Instance.StartListening("onWriteItemValueChanged",
+                                             param => WriteItemValueChanged((IWriteItemPassedData)param));
+    }
+
+    private void OnValueForVirtualLineChanged(IOpcUaNode node) {
+        try {
+            if (this._readItems == null || !this._readItems.Any()) {
+                return;
+            }
+
+            UnityMainThreadDispatcher.Instance().Enqueue(() => { this.DoOnValueForVirtualLineChanged(node); });
+        }
+        catch (Exception exp) {
+            UnityMainThreadDispatcher.Instance().Enqueue(() => { NotificationHandlingService.Instance.AddError(exp); });
+        }
+    }
+
+    private void DoOnValueForVirtualLineChanged(IOpcUaNode node) {
+        var readItem = this._readItems.FirstOrDefault(r => node.NodeId.StartsWith(r.name + "."));
+
+        if (readItem != null) {
+            if (readItem.GetComponent<MonoBehaviour>() is IReadItem iReadItemContext) {
+                var rectNode = iReadItemContext.Nodes.FirstOrDefault(r => r.NodeId == node.NodeId);
+
+                if (rectNode != null) {
+                    rectNode.Value = node.Value;
+                    rectNode.TimeStamp = node.TimeStamp;
+                }
+                else {
+                    iReadItemContext.Nodes.Add(node);
+                }
+            }
+        }
+
+        EventManager.Instance.TriggerEvent("valueOnServerChanged", node);
+    }
+
+    private void OnNewRealProduct() {
+        try {
+            if (Expi40StateHolder.Instance._productsPosY < 0) {
+                UnityMainThreadDispatcher.Instance().Enqueue(() => { NotificationHandlingService.Instance.AddError(new Exception("Spawn points are not set!")); });
+                return;
+            }
+
+            UnityMainThreadDispatcher.Instance().Enqueue(() => {
+                Instantiate(this._realProduct, new Vector3(Expi40StateHolder.Instance._productsPosX, Expi40StateHolder.Instance._productsPosY, Expi40StateHolder.Instance._productsPosZ), Quaternion.identity);
+            });
+        }
+        catch (Exception exp) {
+            UnityMainThreadDispatcher.Instance().Enqueue(() => { NotificationHandlingService.Instance.AddError(exp); });
+        }
+    }
+
+    private void OnDisable() {
+        EventManager.Instance.StopListening("onNewRealProduct", delegate { OnNewRealProduct(); });
+        EventManager.Instance.StopListening("onValueForVirtualLineChanged", delegate (object param) { OnValueForVirtualLineChanged((IOpcUaNode)param); });
+        EventManager.Instance.StopListening("onWriteItemValueChanged",
+                                           param => WriteItemValueChanged((IWriteItemPassedData)param));
+    }
+
+    private void WriteItemValueChanged(IWriteItemPassedData passedData) {
+        try {
+            var expiObj =
+                OpcUaClientService.Instance._expiObjects.FirstOrDefault(r => r.ExpiObjectNameForSearch == passedData.ObjectName);
+
+            if (expiObj == null) {
+                return;
+            }
+
+            var nodeId = expiObj.Nodes
+                                .First(r => r.NodeId.StartsWith(passedData.ObjectName) &&
+                                            r.NodeId.Contains("." + passedData.Property + ".Value")).NodeId;
+
+            object value = passedData.Value;
+
+            OpcUaClientService.Instance._opcUaClientInstance.WriteValue(nodeId, value);
+        }
+        catch (Exception exp) {
+            NotificationHandlingService.Instance.AddError(exp);
+        }
+    }
+
+    // Start is called before the first frame update
+    private void Start() {
+        this._readItems = new List<GameObject>();
+
+        try {
+            AssetBundle assetBundle = null;
+
+            foreach (IExpiObject expiObject in OpcUaClientService.Instance._expiObjects) {
+                if (assetBundle != null) {
+                    assetBundle.Unload(false);
+                    assetBundle = null;
+                }
+
+                var loadBundlePath = Path.Combine(Expi40StateHolder.Instance._resourcesPath, "assetBundles", AasxRepoService.Instance._aasxRepoItems
+                    .First(w => w.ExpiObjectNameForSearch == expiObject.ExpiObjectNameForSearch).AssetBundle);
+
+                assetBundle = AssetBundle.LoadFromFile(loadBundlePath);
+
+                if (assetBundle == null) {
+                    NotificationHandlingService.Instance.AddError(new Exception("Failed to load AssetBundle " + loadBundlePath + " for " + expiObject.ExpiObjectName + "!"));
+                    continue;
+                }
+
+                var instance =
+                    Instantiate(assetBundle.LoadAsset<GameObject>(
+                                    assetBundle.name.ToLower().Replace(".unity3d", "")));
+
+                instance.name = expiObject.ExpiObjectName;
+
+                var posX = float.Parse(OpcUaClientService.Instance._unityData[expiObject.ExpiObjectNameForSearch]
+                                                         .First(r => r.NodeId.EndsWith(".PositionX.Value")).Value.ToString());
+                var posY = float.Parse(OpcUaClientService.Instance._unityData[expiObject.ExpiObjectNameForSearch]
+                                                         .First(r => r.NodeId.EndsWith(".PositionY.Value")).Value.ToString());
+                var posZ = float.Parse(OpcUaClientService.Instance._unityData[expiObject.ExpiObjectNameForSearch]
+                                                         .First(r => r.NodeId.EndsWith(".PositionZ.Value")).Value.ToString());
+                instance.transform.localPosition = new Vector3(posX, posY, posZ);
+
+                var rotX = float.Parse(OpcUaClientService.Instance._unityData[expiObject.ExpiObjectNameForSearch]
+                                                         .First(r => r.NodeId.EndsWith(".RotationX.Value")).Value.ToString());
+                var rotY = float.Parse(OpcUaClientService.Instance._unityData[expiObject.ExpiObjectNameForSearch]
+                                                         .First(r => r.NodeId.EndsWith(".RotationY.Value")).Value.ToString());
+                var rotZ = float.Parse(OpcUaClientService.Instance._unityData[expiObject.ExpiObjectNameForSearch]
+                                                         .First(r => r.NodeId.EndsWith(".RotationZ.Value")).Value.ToString());
+                instance.transform.Rotate(rotX, rotY, rotZ);
+
+                var dllFileName = AasxRepoService.Instance._aasxRepoItems
+                    .First(w => w.ExpiObjectNameForSearch == expiObject.ExpiObjectNameForSearch).Dll;
+                var assembly = Assembly.LoadFrom(Path.Combine(Expi40StateHolder.Instance._resourcesPath, "assetDLLs", dllFileName));
+                instance.AddComponent(assembly.GetType(dllFileName.Replace(".dll", "") + ".BaseClass"));
+
+                if (instance.GetComponent<MonoBehaviour>() is IWriteItem iWriteItemBaseContext) {
+                    iWriteItemBaseContext.IsOnlyVirtual = bool
+                        .Parse(OpcUaClientService.Instance._unityData[expiObject.ExpiObjectNameForSearch]
+                                                 .First(r => r.NodeId.EndsWith(".IsOnlyVirtual.Value")).Value.ToString());
+                    iWriteItemBaseContext.ObjectName = expiObject.ExpiObjectNameForSearch;
+                }
+
+                if (instance.GetComponent<MonoBehaviour>() is IReadItem iReadItemBaseContext) {
+                    var nodes = expiObject.Nodes.Where(r =>
+                                                           OpcUaClientService.Instance._editableNodeIds.Any(q => q == r.NodeId))
+                                          .ToList();
+                    iReadItemBaseContext.Nodes = nodes;
+                    this._readItems.Add(instance);
+                }
+
+                foreach (var type in assembly.GetTypes()) {
+                    if (type.Name == "BaseClass") {
+                        continue;
+                    }
+
+                    var child = instance.transform.RecursiveFindChild(type.Name);
+
+                    if (child != null) {
+                        child.gameObject.AddComponent(type);
+                    }
+                }
+
+                assetBundle.Unload(false);
+            }
+
+            this.InvokeRepeating("StartAiServiceAsync", this._frequency, this._frequency);
+        }
+        catch (Exception exp) {
+            NotificationHandlingService.Instance.AddError(exp);
+        }
+    }
+
+    private async Task StartAiServiceAsync() {
+        var producedItemsInfo = "Produced: " + GameObject.FindGameObjectsWithTag("RealProduct").Length + " (R) and " + GameObject.FindGameObjectsWithTag("VirtualProduct").Length + " (V)";
+        
+        NotificationHandlingService.Instance.AddNotification(producedItemsInfo);
+
+        await Task.Run(() => {
+            AiServicesCoroutine();
+        });
+    }
+
+
+    private void AiServicesCoroutine() {
+        var dbConnectionString = "Data Source=" + Expi40StateHolder.Instance._dbServer + ";" +
+                                 "Initial Catalog=" + Expi40StateHolder.Instance._dbInstance + ";" +
+                                 "User ID=" + Expi40StateHolder.Instance._dbUName + ";" +
+                                 "Password=" + Expi40StateHolder.Instance._dbUPswd;
+
+        var exeFiles = Directory.GetFiles(Path.Combine(Expi40StateHolder.Instance._resourcesPath, "AIService"), "*.exe");
+
+        foreach (var exeFile in exeFiles) {
+            var psi = new System.Diagnostics.Process();
+            psi.StartInfo.FileName = exeFile;
+
+            psi.StartInfo.Arguments = string.Join(" ",
+                                                  QuoteArgument(dbConnectionString),
+                                                  QuoteArgument(OpcUaClientService.Instance._expiObjectsHash),
+                                                  QuoteArgument(OpcUaClientService.Instance._plcOpcUaNodesHash));
+            psi.StartInfo.UseShellExecute = false;
+            psi.StartInfo.RedirectStandardOutput = true;
+            psi.StartInfo.RedirectStandardError = true;
+
+            // Handler for standard output
+            psi.OutputDataReceived += (s, e) => {
+                if (e.Data == null) {
+                    return;
+                }
+                UnityMainThreadDispatcher.Instance().Enqueue(() => {
+                    NotificationHandlingService.Instance.AddNotification(e.Data);
+                });
+            };
+            // Handler for standard error
+            psi.ErrorDataReceived += (s, e) => {
+                if (e.Data == null) {
+                    return;
+                }
+                UnityMainThreadDispatcher.Instance().Enqueue(() => {
+                    NotificationHandlingService.Instance.AddError(new Exception(e.Data));
+                });
+            };
+
+            // Start the process
+            psi.Start();
+
+            // Begin asynchronous read operations on standard output and error
+            psi.BeginOutputReadLine();
+            psi.BeginErrorReadLine();
+
+            // Wait for process to exit
+            psi.WaitForExit();
+        }
+    }
+
+    private static string QuoteArgument(object value) {
+        var text = value?.ToString() ?? "";
+        var builder = new StringBuilder("\"");
+        var backslashes = 0;
+
+        foreach (var c in text) {
+            if (c == '\\') {
+                backslashes++;
+                continue;
+            }
+
+            if (c == '"') {
+                builder.Append('\\', backslashes * 2 + 1);
+            }
+            else {
+                builder.Append('\\', backslashes);
+            }
+
+            backslashes = 0;
+            builder.Append(c);
+        }
+
+        builder.Append('\\', backslashes * 2);
+        builder.Append('"');
+        return builder.ToString();
+    }
+}
