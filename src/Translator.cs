@@ -1,3 +1,4 @@
+using ExpiCore;
 using System;
 using System.Collections.Generic;
 using System.IO;
