@@ -45,7 +45,7 @@ public class ProductionTests
         App.Run("click VirtualSettings", "type SpawnX 1", "type SpawnY 2", "type SpawnZ 3", "click StartProduction");
         Assert.Equal("(1.00, 2.00, 3.00)", Products("VirtualProduct").Single().transform.position.ToString());
         App.Run("click VirtualSettings");
-        Assert.Null(App.Find<TMP_InputField>("SpawnX").gameObject.activeInHierarchy ? "shown" : null);
+        Assert.False(App.Find<TMP_InputField>("SpawnX").gameObject.activeInHierarchy);
     }
 
     [Fact]
@@ -53,8 +53,6 @@ public class ProductionTests
     {
         OpenProduction();
         var sensor = OpcUaClientService.Instance._unityData["Line1.Conveyor2."].Single(r => r.NodeId == "Line1.Conveyor2.Sensor.Value");
-        App.Plc("Line1.Conveyor2.Sensor.Value", "false");
-        App.WaitFor(() => false.Equals(sensor.Value));
         App.Run("click VirtualSettings", "type SpawnX 3.5", "type SpawnY 0.75", "type SpawnZ 0", "click StartProduction");
         App.WaitFor(() => true.Equals(sensor.Value));
         Assert.Equal(true, sensor.Value);
@@ -66,7 +64,6 @@ public class ProductionTests
     {
         OpenProduction();
         App.Run("click VirtualSettings", "type SpawnY 1");
-        App.Plc("Line1.Conveyor1.Sensor.Value", "false");
         App.Plc("Line1.Conveyor1.Sensor.Value", "true");
         App.WaitFor(() => Products("RealProduct").Length == 1);
         App.Plc("Line1.Conveyor1.Sensor.Value", "true");

@@ -25,7 +25,6 @@ namespace UnityEngine
         private static bool _loading;
 
         public static string SceneName { get; private set; }
-        public static GameObject[] Roots => roots.ToArray();
 
         public static void RegisterScene(string name, Action build) => _scenes[name] = build;
 
