@@ -43,8 +43,8 @@ public static class Scenes
             "_aasxRepoUrl", Field("AasxRepoUrl", canvas),
             "_connectAasxRepo", connectAasx,
             "_reconnectAasxRepo", Btn("ReconnectAasx", canvas, home.ReconnectAasxRepoAsync, "Reconnect_TA"),
-            "_designScene", SceneBtn("Design", canvas),
-            "_productionScene", SceneBtn("Production", canvas),
+            "_designScene", ScriptBtn<SceneButton>("Design", canvas, r => r.OnClick).GetComponent<Button>(),
+            "_productionScene", ScriptBtn<SceneButton>("Production", canvas, r => r.OnClick).GetComponent<Button>(),
             "_dbServer", Field("DbServer", settings, "DbServer_TA"),
             "_dbInstance", Field("DbInstance", settings, "DbInstance_TA"),
             "_dbUName", Field("DbUser", settings, "DbUser_TA"),
@@ -72,12 +72,8 @@ public static class Scenes
         var settings = Ui("VirtualProductionSettings", canvas);
         Set(canvas.gameObject.AddComponent<ProductionCanvasController>(),
             "_spawnX", Field("SpawnX", settings, "SpawnX_TA"), "_spawnY", Field("SpawnY", settings, "SpawnY_TA"), "_spawnZ", Field("SpawnZ", settings, "SpawnZ_TA"));
-        var show = Btn("VirtualSettings", canvas, null, "VirtualSettings_TA").gameObject.AddComponent<ShowVirtualProductionSettings>();
-        show.GetComponent<Button>().onClick.AddListener(show.OnClick);
-        Set(show, "_virtualProductionSettings", settings.gameObject);
-        var start = Btn("StartProduction", canvas, null, "StartProduction_TA").gameObject.AddComponent<StartProduction>();
-        start.GetComponent<Button>().onClick.AddListener(start.OnClick);
-        start.product = Product("VirtualProduct");
+        Set(ScriptBtn<ShowVirtualProductionSettings>("VirtualSettings", canvas, r => r.OnClick), "_virtualProductionSettings", settings.gameObject);
+        ScriptBtn<StartProduction>("StartProduction", canvas, r => r.OnClick).product = Product("VirtualProduct");
 
         var info = canvas.gameObject.AddComponent<InfoPanelController>();
         var scrollView = Ui("Scroll View", canvas);
@@ -107,10 +103,9 @@ public static class Scenes
         Set(notifications, "_notifBtn", Btn("Infos", notifications.transform, notifications.OnNotifBtnClick),
             "_errNotif", Btn("Errors", notifications.transform, notifications.OnErrBtnClick),
             "_scrollView", list, "_scrollViewContent", Text("NotifContent", list));
-        var close = Btn("Close", canvas, null, "Close_TA");
-        close.onClick.AddListener(close.gameObject.AddComponent<CloseApp>().Clicked);
+        ScriptBtn<CloseApp>("Close", canvas, r => r.Clicked);
         if (homeButton)
-            SceneBtn("Home", canvas);
+            ScriptBtn<SceneButton>("Home", canvas, r => r.OnClick);
         return canvas;
     }
 
@@ -161,11 +156,14 @@ public static class Scenes
         return button;
     }
 
-    private static Button SceneBtn(string name, Transform parent)
+    /// <summary>
+    /// A button labelled NAME_TA whose click calls a script on the button itself.
+    /// </summary>
+    private static T ScriptBtn<T>(string name, Transform parent, Func<T, UnityAction> onClick) where T : Component
     {
-        var button = Btn(name, parent, null, name + "_TA");
-        button.onClick.AddListener(button.gameObject.AddComponent<SceneButton>().OnClick);
-        return button;
+        var script = Btn(name, parent, null, name + "_TA").gameObject.AddComponent<T>();
+        script.GetComponent<Button>().onClick.AddListener(onClick(script));
+        return script;
     }
 
     /// <summary>

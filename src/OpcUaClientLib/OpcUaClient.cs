@@ -111,7 +111,8 @@ namespace OpcUaClientLib
             {
                 while (reader.Read())
                 {
-                    var node = _nodes.FirstOrDefault(r => r.NodeId == reader.GetString(3));
+                    var aggrNodeId = reader.GetString(3);
+                    var node = _nodes.FirstOrDefault(r => r.NodeId == aggrNodeId);
                     if (node != null)
                     {
                         rows.Add(new PlcOpcUaNode

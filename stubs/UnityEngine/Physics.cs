@@ -26,7 +26,11 @@ namespace UnityEngine
         internal Vector3 Min => Center - Half;
         internal Vector3 Max => Center + Half;
 
-        internal bool Overlaps(BoxCollider other) => Enumerable.Range(0, 3).All(i => Min[i] <= other.Max[i] && Max[i] >= other.Min[i]);
+        internal bool Overlaps(BoxCollider other)
+        {
+            Vector3 min = Min, max = Max, otherMin = other.Min, otherMax = other.Max;
+            return Enumerable.Range(0, 3).All(i => min[i] <= otherMax[i] && max[i] >= otherMin[i]);
+        }
     }
 
     public static class Physics
@@ -40,17 +44,18 @@ namespace UnityEngine
             var best = float.MaxValue;
             foreach (var box in Object.FindObjectsOfType<BoxCollider>())
             {
+                Vector3 min = box.Min, max = box.Max;
                 float near = 0, far = float.MaxValue;
                 for (var i = 0; i < 3 && near <= far; i++)
                 {
                     if (Math.Abs(ray.direction[i]) < 1e-9f)
                     {
-                        if (ray.origin[i] < box.Min[i] || ray.origin[i] > box.Max[i])
+                        if (ray.origin[i] < min[i] || ray.origin[i] > max[i])
                             near = float.MaxValue;
                         continue;
                     }
-                    var t1 = (box.Min[i] - ray.origin[i]) / ray.direction[i];
-                    var t2 = (box.Max[i] - ray.origin[i]) / ray.direction[i];
+                    var t1 = (min[i] - ray.origin[i]) / ray.direction[i];
+                    var t2 = (max[i] - ray.origin[i]) / ray.direction[i];
                     near = Math.Max(near, Math.Min(t1, t2));
                     far = Math.Min(far, Math.Max(t1, t2));
                 }
