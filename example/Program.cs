@@ -24,7 +24,8 @@ public static class Host
 
     public static string Execute(string command)
     {
-        var parts = command.Trim().Split(' ', 3);
+        command = command.Trim();
+        var parts = command.Split(' ', 3);
         var name = parts.Length > 1 ? parts[1] : "";
         switch (parts[0])
         {
@@ -50,8 +51,8 @@ public static class Host
                 Input.SetMouseButton(0, false);
                 break;
             case "axis":
-                var at = command.Trim().LastIndexOf(' ');
-                Input.SetAxis(command.Trim().Substring(5, at - 5), Number(command.Substring(at + 1)));
+                var at = command.LastIndexOf(' ');
+                Input.SetAxis(command.Substring(5, at - 5), Number(command.Substring(at + 1)));
                 return "";
             case "mouse":
                 Input.SetMouseButton((int)Number(name), parts[2] == "down");
