@@ -60,6 +60,7 @@ internal sealed class AasxRepoService {
                     .Trim('[', ']')
                     .Split(',')
                     .Select(w => w.Trim('\r', '\n', ' ', '"').Replace(" ", "").Split(':'))
+                    .Where(arr => arr.Length > 1)
                     .ToList()
                     .ForEach(arr => {
                         var expiObject = OpcUaClientService.Instance

@@ -53,7 +53,7 @@ public class DesignController : MonoBehaviour
     private void OnAxisPosChanged(string axis, string newPosition)
     {
         // position shall not be changed if new gameObject is selected, only on user input
-        if (_loadingNewData)
+        if (_loadingNewData || _selectedGameObject == null)
             return;
 
         // Empty or unparsable text counts as 0, so clearing the field moves the object to 0 on
@@ -76,7 +76,7 @@ public class DesignController : MonoBehaviour
 
     private void OnAxisRotChanged()
     {
-        if (_loadingNewData)
+        if (_loadingNewData || _selectedGameObject == null)
             return;
 
         // All three fields are read because Quaternion.Euler needs a full set; unparsable ones
@@ -91,7 +91,7 @@ public class DesignController : MonoBehaviour
     private void OnAxisScaleChanged(string axis, string newScale)
     {
         // scale shall not be changed if new gameObject is selected, only on user input
-        if (_loadingNewData)
+        if (_loadingNewData || _selectedGameObject == null)
             return;
 
         // Empty or unparsable text gives scale 0, flattening the object on that axis until a
@@ -133,9 +133,9 @@ public class DesignController : MonoBehaviour
 
     private void Start()
     {
+        AssetBundle expiBundle = null;
         try
         {
-            AssetBundle expiBundle = null;
             // The catch sits outside the loop, so any exception stops placing the remaining
             // objects.
             foreach (IExpiObject expiObject in OpcUaClientService.Instance._expiObjects)
@@ -183,6 +183,8 @@ public class DesignController : MonoBehaviour
         }
         catch (Exception ex)
         {
+            if (expiBundle != null)
+                expiBundle.Unload(false);
             NotificationHandlingService.Instance.AddError(ex);
         }
     }

@@ -70,8 +70,8 @@ public class InfoPanelController : MonoBehaviour
             //get uiItem named as opc ua NodeId
             var item = _goItems.First(r => r.transform.GetChild(0).gameObject.GetComponent<TextMeshProUGUI>().text.Replace(" :", "").Replace("* ", "") == node.NodeId);
 
-            //set changed value
-            item.transform.GetChild(1).gameObject.GetComponent<TMP_InputField>().text = node.Value.ToString();
+            //set changed value, without marking the item as edited
+            item.transform.GetChild(1).gameObject.GetComponent<TMP_InputField>().SetTextWithoutNotify(node.Value.ToString());
 
             ExecuteFilter();
         }
@@ -116,15 +116,16 @@ public class InfoPanelController : MonoBehaviour
 
     private void CreateScrollViewContent()
     {
-        // Returns early with the prefix still active if no object matches the id.
+        // Returns early with no items if no object matches the id.
         _goItems = new List<GameObject>();
-        // The prefix is activated while cloning so the clones are active, then it is hidden again.
-        _itemPrefab.SetActive(true);
 
         var obj = OpcUaClientService.Instance._expiObjects.FirstOrDefault(r => r.ExpiObjectName == this._nodeId);
 
         if (obj == null)
             return;
+
+        // The prefix is activated while cloning so the clones are active, then it is hidden again.
+        _itemPrefab.SetActive(true);
 
         foreach (var node in obj.Nodes)
         {
@@ -151,8 +152,8 @@ public class InfoPanelController : MonoBehaviour
             _goItems.Add(item_go);
         }
         _itemPrefab.SetActive(false);
-        // Setting "*" triggers the filter listener, which shows only labels containing "*".
-        _filter.text = "*";
+        // An empty filter shows every item.
+        _filter.text = string.Empty;
     }
 
     /// <summary>

@@ -51,12 +51,13 @@ internal sealed class OpcUaClientService
 
     /// <summary>
     /// The error listener is registered before anything connects, so errors raised during
-    /// connecting are reported. A failed DB connection throws before the OPC UA Connect is ever
-    /// called.
+    /// connecting are reported; one left by an earlier failed connect is removed first. A failed DB
+    /// connection throws before the OPC UA Connect is ever called.
     /// </summary>
     internal void ConnectToOpcUaAggrServer(string opcUaAggrServerPath, string dbServer, string dbInstance, string uname, string upswd)
     {
         _opcUaClientInstance = new OpcUaClientLib.OpcUaClient(opcUaAggrServerPath, Path.Combine(Expi40StateHolder.Instance._resourcesPath, "clientConfig"));
+        EventManager.Instance.StopListening("onOpcUaClientEventError", (param) => OnOpcUaClientError((Exception)param));
         EventManager.Instance.StartListening("onOpcUaClientEventError", (param) => OnOpcUaClientError((Exception)param));
         if (!Instance._opcUaClientInstance.ConnectDb(dbServer, dbInstance, uname, upswd))
         {

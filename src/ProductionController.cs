@@ -106,9 +106,9 @@ public class ProductionController : MonoBehaviour {
     // Start is called before the first frame update
     private void Start() {
         this._readItems = new List<GameObject>();
+        AssetBundle assetBundle = null;
 
         try {
-            AssetBundle assetBundle = null;
 
             foreach (IExpiObject expiObject in OpcUaClientService.Instance._expiObjects) {
                 if (assetBundle != null) {
@@ -186,6 +186,10 @@ public class ProductionController : MonoBehaviour {
             this.InvokeRepeating("StartAiServiceAsync", this._frequency, this._frequency);
         }
         catch (Exception exp) {
+            if (assetBundle != null) {
+                assetBundle.Unload(false);
+            }
+
             NotificationHandlingService.Instance.AddError(exp);
         }
     }
@@ -195,9 +199,14 @@ public class ProductionController : MonoBehaviour {
         
         NotificationHandlingService.Instance.AddNotification(producedItemsInfo);
 
-        await Task.Run(() => {
-            AiServicesCoroutine();
-        });
+        try {
+            await Task.Run(() => {
+                AiServicesCoroutine();
+            });
+        }
+        catch (Exception exp) {
+            NotificationHandlingService.Instance.AddError(exp);
+        }
     }
 
 
@@ -210,7 +219,7 @@ public class ProductionController : MonoBehaviour {
         var exeFiles = Directory.GetFiles(Path.Combine(Expi40StateHolder.Instance._resourcesPath, "AIService"), "*.exe");
 
         foreach (var exeFile in exeFiles) {
-            var psi = new System.Diagnostics.Process();
+            using var psi = new System.Diagnostics.Process();
             psi.StartInfo.FileName = exeFile;
 
             psi.StartInfo.Arguments = string.Join(" ",

@@ -75,12 +75,17 @@ public class OpcUaTests
     }
 
     [Fact]
-    public void A_lost_session_is_reported()
+    public void A_lost_session_is_reported_once_after_a_failed_connect()
     {
-        App.Connect(aasx: false);
-        App.Run("click Reset");
+        App.Reset();
+        App.Run("type OpcUaServerPath opc.tcp://localhost:4841", "click ConnectOpcUa");
         App.WaitFor(() => App.Errors.Any());
-        Assert.Equal(new[] { "The OPC UA server closed the session" }, App.Errors);
+        App.Run("type OpcUaServerPath opc.tcp://localhost:4840", "click ConnectOpcUa");
+        App.WaitFor(() => Service._opcUaServerConnected);
+        App.Run("click Reset");
+        App.WaitFor(() => App.Errors.Length > 1);
+        App.Run("wait 0.5");
+        Assert.Equal(new[] { "The OPC UA server closed the session" }, App.Errors.Skip(1));
     }
 
     [Fact]

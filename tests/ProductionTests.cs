@@ -94,7 +94,6 @@ public class ProductionTests
         OpenProduction();
         App.Run("pick Line1.Conveyor1");
         Assert.Equal("Conveyor1\n(Line1.Conveyor1)", App.Text("InfoTitle").Replace("\r", ""));
-        App.Run("type Filter");
         Assert.Equal(22, App.Find<Transform>("Content").Cast<Transform>().Count(r => r.name == "Item(Clone)" && r.gameObject.activeSelf));
         App.Run("type Filter speed");
         Assert.Equal(2, App.Find<Transform>("Content").Cast<Transform>().Count(r => r.name == "Item(Clone)" && r.gameObject.activeSelf));

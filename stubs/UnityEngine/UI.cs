@@ -82,6 +82,8 @@ namespace TMPro
             }
         }
 
+        public void SetTextWithoutNotify(string input) => _text = input ?? "";
+
         internal override Component CloneTo(GameObject target)
         {
             var clone = (TMP_InputField)base.CloneTo(target);
