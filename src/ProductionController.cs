@@ -109,7 +109,6 @@ public class ProductionController : MonoBehaviour {
         AssetBundle assetBundle = null;
 
         try {
-
             foreach (IExpiObject expiObject in OpcUaClientService.Instance._expiObjects) {
                 if (assetBundle != null) {
                     assetBundle.Unload(false);
