@@ -128,12 +128,12 @@ public class HomeCanvasController : MonoBehaviour
             && !string.IsNullOrEmpty(_dbInstance.text)
             && !string.IsNullOrEmpty(_dbUName.text)
             && !string.IsNullOrEmpty(_dbUPswd.text)
-            && !OpcUaClientService.Instance._opcUaServerReconnectAvtive;
+            && !OpcUaClientService.Instance._opcUaServerReconnectActive;
     }
 
     private void CheckCanReconnectOpcUaAggrServer()
     {
-        _reconnectOpcUaAggrServer.interactable = _opcUaServerCanReconnect && OpcUaClientService.Instance._opcUaServerReconnectAvtive;
+        _reconnectOpcUaAggrServer.interactable = _opcUaServerCanReconnect && OpcUaClientService.Instance._opcUaServerReconnectActive;
     }
 
     /// <summary>
@@ -214,7 +214,7 @@ public class HomeCanvasController : MonoBehaviour
             OpcUaClientService.Instance._opcUaServerConnected = true;
             // Setting reconnect-active also disables the connect button at the next check and
             // allows reconnect.
-            OpcUaClientService.Instance._opcUaServerReconnectAvtive = true;
+            OpcUaClientService.Instance._opcUaServerReconnectActive = true;
             Expi40StateHolder.Instance._dbConnected = true;
             CanEditDbParameters(!Expi40StateHolder.Instance._dbConnected);
             Expi40StateHolder.Instance._dbServer = _dbServer.text;

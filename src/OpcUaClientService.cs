@@ -16,7 +16,7 @@ internal sealed class OpcUaClientService
 
     internal string _opcUaServerUrl;
     internal bool _opcUaServerConnected;
-    internal bool _opcUaServerReconnectAvtive;
+    internal bool _opcUaServerReconnectActive;
     internal IOpcUaClient _opcUaClientInstance;
     internal string _expiObjectsHash;
     internal List<string> _editableNodeIds;
@@ -65,14 +65,14 @@ internal sealed class OpcUaClientService
             throw new Exception("Connection to DB failed!");
         }
         Instance._opcUaClientInstance.Connect();
-        DoAfterSuccessfullConnection();
+        DoAfterSuccessfulConnection();
     }
 
     /// <summary>
     /// Reloads the four cached collections, then rewrites both XML files and stores a hash of each.
     /// Reconnect runs this again, so the hashes always describe the latest load.
     /// </summary>
-    private void DoAfterSuccessfullConnection()
+    private void DoAfterSuccessfulConnection()
     {
         Instance._expiObjects = Instance._opcUaClientInstance.GetAllExpiObjects();
         Instance._editableNodeIds = Instance._opcUaClientInstance.GetEditableNodeIds();
@@ -132,7 +132,7 @@ internal sealed class OpcUaClientService
     internal void Reconnect()
     {
         Instance._opcUaClientInstance.Reconnect();
-        DoAfterSuccessfullConnection();
+        DoAfterSuccessfulConnection();
     }
 
     internal void Disconnect()
