@@ -81,11 +81,11 @@ public class DesignController : MonoBehaviour
 
         // All three fields are read because Quaternion.Euler needs a full set; unparsable ones
         // count as 0.
-        float newPos1 = float.TryParse(_xAxisRot.text, out float resultAs) ? resultAs : 0;
-        float newPos2 = float.TryParse(_yAxisRot.text, out float resultAs2) ? resultAs2 : 0;
-        float newPos3 = float.TryParse(_zAxisRot.text, out float resultAs3) ? resultAs3 : 0;
+        float newRotX = float.TryParse(_xAxisRot.text, out float parsedX) ? parsedX : 0;
+        float newRotY = float.TryParse(_yAxisRot.text, out float parsedY) ? parsedY : 0;
+        float newRotZ = float.TryParse(_zAxisRot.text, out float parsedZ) ? parsedZ : 0;
 
-        _selectedGameObject.transform.parent.transform.rotation = Quaternion.Euler(newPos1, newPos2, newPos3);
+        _selectedGameObject.transform.parent.transform.rotation = Quaternion.Euler(newRotX, newRotY, newRotZ);
     }
 
     private void OnAxisScaleChanged(string axis, string newScale)
@@ -96,18 +96,18 @@ public class DesignController : MonoBehaviour
 
         // Empty or unparsable text gives scale 0, flattening the object on that axis until a
         // number is typed.
-        float newPos = float.TryParse(newScale, out float resultAs) ? resultAs : 0;
+        float newScaleValue = float.TryParse(newScale, out float resultAs) ? resultAs : 0;
 
         switch (axis)
         {
             case "x":
-                _selectedGameObject.transform.parent.transform.localScale = new Vector3(newPos, _selectedGameObject.transform.parent.transform.localScale.y, _selectedGameObject.transform.parent.transform.localScale.z);
+                _selectedGameObject.transform.parent.transform.localScale = new Vector3(newScaleValue, _selectedGameObject.transform.parent.transform.localScale.y, _selectedGameObject.transform.parent.transform.localScale.z);
                 break;
             case "y":
-                _selectedGameObject.transform.parent.transform.localScale = new Vector3(_selectedGameObject.transform.parent.transform.localScale.x, newPos, _selectedGameObject.transform.parent.transform.localScale.z);
+                _selectedGameObject.transform.parent.transform.localScale = new Vector3(_selectedGameObject.transform.parent.transform.localScale.x, newScaleValue, _selectedGameObject.transform.parent.transform.localScale.z);
                 break;
             case "z":
-                _selectedGameObject.transform.parent.transform.localScale = new Vector3(_selectedGameObject.transform.parent.transform.localScale.x, _selectedGameObject.transform.parent.transform.localScale.y, newPos);
+                _selectedGameObject.transform.parent.transform.localScale = new Vector3(_selectedGameObject.transform.parent.transform.localScale.x, _selectedGameObject.transform.parent.transform.localScale.y, newScaleValue);
                 break;
         }
     }

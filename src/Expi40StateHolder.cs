@@ -3,7 +3,7 @@ using System.IO;
 using System.Net;
 
 internal sealed class Expi40StateHolder {
-    private static Expi40StateHolder _initExpi40 = null;
+    private static Expi40StateHolder _expi40StateHolderInstance = null;
 
     private static readonly object _padlock = new object();
 
@@ -27,15 +27,15 @@ internal sealed class Expi40StateHolder {
 
     public static Expi40StateHolder Instance {
         get {
-            if (Expi40StateHolder._initExpi40 == null) {
+            if (Expi40StateHolder._expi40StateHolderInstance == null) {
                 lock (Expi40StateHolder._padlock) {
-                    if (Expi40StateHolder._initExpi40 == null) {
-                        Expi40StateHolder._initExpi40 = new Expi40StateHolder();
+                    if (Expi40StateHolder._expi40StateHolderInstance == null) {
+                        Expi40StateHolder._expi40StateHolderInstance = new Expi40StateHolder();
                     }
                 }
             }
 
-            return Expi40StateHolder._initExpi40;
+            return Expi40StateHolder._expi40StateHolderInstance;
         }
     }
 

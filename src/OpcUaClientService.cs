@@ -97,9 +97,9 @@ internal sealed class OpcUaClientService
         SerializationService.Instance.Serialize(expiObjectsPath, expiObjectsSerialization);
         // The hash is taken over the file text as written, so anything that changes the serialized
         // output changes the hash.
-        using (StreamReader sw = new StreamReader(expiObjectsPath))
+        using (StreamReader reader = new StreamReader(expiObjectsPath))
         {
-            _expiObjectsHash = HashService.Instance.ComputeHashCode(sw.ReadToEnd());
+            _expiObjectsHash = HashService.Instance.ComputeHashCode(reader.ReadToEnd());
         }
 
         string plcOpcUaNodesPath = Path.Combine(Expi40StateHolder.Instance._resourcesPath, "AIService", "plcOpcUaNodes.xml");
@@ -113,9 +113,9 @@ internal sealed class OpcUaClientService
             IsSensor = item.IsSensor
         }).ToList();
         SerializationService.Instance.Serialize(plcOpcUaNodesPath, plcOpcUaNodesSerialization);
-        using (StreamReader sw = new StreamReader(plcOpcUaNodesPath))
+        using (StreamReader reader = new StreamReader(plcOpcUaNodesPath))
         {
-            _plcOpcUaNodesHash = HashService.Instance.ComputeHashCode(sw.ReadToEnd());
+            _plcOpcUaNodesHash = HashService.Instance.ComputeHashCode(reader.ReadToEnd());
         }
     }
 

@@ -22,7 +22,7 @@ public class ProductionCanvasController : MonoBehaviour {
     private void OnSpawnPointChanged(string axis, string newPosition) {
         var position = axis == "y"
             ? float.TryParse(newPosition, out var positionY) ? positionY : -1f
-            : float.TryParse(newPosition, out var position2) ? position2 : 0f;
+            : float.TryParse(newPosition, out var positionXOrZ) ? positionXOrZ : 0f;
 
         switch (axis) {
             case "x":

@@ -43,11 +43,11 @@ public class ProductionController : MonoBehaviour {
 
         if (readItem != null) {
             if (readItem.GetComponent<MonoBehaviour>() is IReadItem iReadItemContext) {
-                var rectNode = iReadItemContext.Nodes.FirstOrDefault(r => r.NodeId == node.NodeId);
+                var itemNode = iReadItemContext.Nodes.FirstOrDefault(r => r.NodeId == node.NodeId);
 
-                if (rectNode != null) {
-                    rectNode.Value = node.Value;
-                    rectNode.TimeStamp = node.TimeStamp;
+                if (itemNode != null) {
+                    itemNode.Value = node.Value;
+                    itemNode.TimeStamp = node.TimeStamp;
                 }
                 else {
                     iReadItemContext.Nodes.Add(node);
@@ -200,7 +200,7 @@ public class ProductionController : MonoBehaviour {
 
         try {
             await Task.Run(() => {
-                AiServicesCoroutine();
+                RunAiServices();
             });
         }
         catch (Exception exp) {
@@ -209,7 +209,7 @@ public class ProductionController : MonoBehaviour {
     }
 
 
-    private void AiServicesCoroutine() {
+    private void RunAiServices() {
         var dbConnectionString = "Data Source=" + Expi40StateHolder.Instance._dbServer + ";" +
                                  "Initial Catalog=" + Expi40StateHolder.Instance._dbInstance + ";" +
                                  "User ID=" + Expi40StateHolder.Instance._dbUName + ";" +
@@ -218,19 +218,19 @@ public class ProductionController : MonoBehaviour {
         var exeFiles = Directory.GetFiles(Path.Combine(Expi40StateHolder.Instance._resourcesPath, "AIService"), "*.exe");
 
         foreach (var exeFile in exeFiles) {
-            using var psi = new System.Diagnostics.Process();
-            psi.StartInfo.FileName = exeFile;
+            using var process = new System.Diagnostics.Process();
+            process.StartInfo.FileName = exeFile;
 
-            psi.StartInfo.Arguments = string.Join(" ",
-                                                  QuoteArgument(dbConnectionString),
-                                                  QuoteArgument(OpcUaClientService.Instance._expiObjectsHash),
-                                                  QuoteArgument(OpcUaClientService.Instance._plcOpcUaNodesHash));
-            psi.StartInfo.UseShellExecute = false;
-            psi.StartInfo.RedirectStandardOutput = true;
-            psi.StartInfo.RedirectStandardError = true;
+            process.StartInfo.Arguments = string.Join(" ",
+                                                      QuoteArgument(dbConnectionString),
+                                                      QuoteArgument(OpcUaClientService.Instance._expiObjectsHash),
+                                                      QuoteArgument(OpcUaClientService.Instance._plcOpcUaNodesHash));
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.RedirectStandardOutput = true;
+            process.StartInfo.RedirectStandardError = true;
 
             // Handler for standard output
-            psi.OutputDataReceived += (s, e) => {
+            process.OutputDataReceived += (s, e) => {
                 if (e.Data == null) {
                     return;
                 }
@@ -239,7 +239,7 @@ public class ProductionController : MonoBehaviour {
                 });
             };
             // Handler for standard error
-            psi.ErrorDataReceived += (s, e) => {
+            process.ErrorDataReceived += (s, e) => {
                 if (e.Data == null) {
                     return;
                 }
@@ -249,14 +249,14 @@ public class ProductionController : MonoBehaviour {
             };
 
             // Start the process
-            psi.Start();
+            process.Start();
 
             // Begin asynchronous read operations on standard output and error
-            psi.BeginOutputReadLine();
-            psi.BeginErrorReadLine();
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
 
             // Wait for process to exit
-            psi.WaitForExit();
+            process.WaitForExit();
         }
     }
 

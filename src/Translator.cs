@@ -43,9 +43,9 @@ internal sealed class Translator
     {
         var path = Path.Combine(Expi40StateHolder.Instance._resourcesPath, "translations", "translations.xml");
 
-        _skDict = GetLangDicts("SK", path);
-        _enDict = GetLangDicts("EN", path);
-        _deDict = GetLangDicts("DE", path);
+        _skDict = GetLangDict("SK", path);
+        _enDict = GetLangDict("EN", path);
+        _deDict = GetLangDict("DE", path);
 
         _actualDict = _enDict;
     }
@@ -56,7 +56,7 @@ internal sealed class Translator
     /// duplicate or missing ID, leaves the whole language empty. GetValue then returns keys
     /// unchanged.
     /// </summary>
-    private Dictionary<string, string> GetLangDicts(string lang, string path)
+    private Dictionary<string, string> GetLangDict(string lang, string path)
     {
         Dictionary<string, string> langDictionary = new Dictionary<string, string>();
         try
