@@ -124,7 +124,7 @@ public class InfoPanelController : MonoBehaviour
         if (obj == null)
             return;
 
-        // The prefix is activated while cloning so the clones are active, then it is hidden again.
+        // The prefab is activated while cloning so the clones are active, then it is hidden again.
         _itemPrefab.SetActive(true);
 
         foreach (var node in obj.Nodes)

@@ -94,9 +94,7 @@ public class ProductionController : MonoBehaviour {
                                 .First(r => r.NodeId.StartsWith(passedData.ObjectName) &&
                                             r.NodeId.Contains("." + passedData.Property + ".Value")).NodeId;
 
-            object value = passedData.Value;
-
-            OpcUaClientService.Instance._opcUaClientInstance.WriteValue(nodeId, value);
+            OpcUaClientService.Instance._opcUaClientInstance.WriteValue(nodeId, passedData.Value);
         }
         catch (Exception exp) {
             NotificationHandlingService.Instance.AddError(exp);
@@ -160,10 +158,9 @@ public class ProductionController : MonoBehaviour {
                 }
 
                 if (instance.GetComponent<MonoBehaviour>() is IReadItem iReadItemBaseContext) {
-                    var nodes = expiObject.Nodes.Where(r =>
-                                                           OpcUaClientService.Instance._editableNodeIds.Any(q => q == r.NodeId))
-                                          .ToList();
-                    iReadItemBaseContext.Nodes = nodes;
+                    iReadItemBaseContext.Nodes = expiObject.Nodes.Where(r =>
+                                                                            OpcUaClientService.Instance._editableNodeIds.Any(q => q == r.NodeId))
+                                                           .ToList();
                     this._readItems.Add(instance);
                 }
 

@@ -102,9 +102,7 @@ internal sealed class Translator
 
     internal string GetValue(string key)
     {
-        string value;
-        bool success = _actualDict.TryGetValue(key, out value);
-        if (!success)
+        if (!_actualDict.TryGetValue(key, out string value))
         {
             // An untranslated key is shown as the key itself.
             return key;
